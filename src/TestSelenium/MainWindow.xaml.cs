@@ -81,12 +81,13 @@ namespace TestSelenium
                     Excel.Range rng = worksheet.Cells.SpecialCells(Excel.XlCellType.xlCellTypeLastCell, Type.Missing);
                     Excel.Range xlRange = worksheet.get_Range("A1", rng);
                     int rw = rng.Row, cl = rng.Column;
+                    targetBookList.Clear();
                     for (int i = 0; i < rw; i++)
                     {
                         String[] tempStringArray = new String[2];
                         for (int j = 0; j < cl; j++)
                         {
-                            tempStringArray[j] = worksheet.Range[worksheet.Cells[i + 1, j + 1], worksheet.Cells[i + 1, j + 1]].Value.ToString();
+                            tempStringArray[j] = Convert.ToString(worksheet.Range[worksheet.Cells[i + 1, j + 1], worksheet.Cells[i + 1, j + 1]].Value);
                         }
                         targetBookList.Add(tempStringArray);
                     }
@@ -113,6 +114,7 @@ namespace TestSelenium
 
         private void buttonGoToFile_Click(object sender, RoutedEventArgs e)
         {
+            if (resultLocation == "") { /*Nothing saved yet*/ return; }
             string path = System.IO.Path.GetDirectoryName(resultLocation);
             System.Diagnostics.Process.Start("explorer.exe", "\"" + path + "\"");
         }
@@ -120,118 +122,129 @@ namespace TestSelenium
         private void buttonProcess_Click(object sender, RoutedEventArgs e)
         {
             chromeDriver = new ChromeDriver();
-            chromeDriver.Manage().Timeouts().PageLoad = TimeSpan.FromSeconds(20);
-            By by = By.XPath("//meta[@charset='UTF-8']");
-            ReadOnlyCollection<IWebElement> elements = chromeDriver.FindElements(by);
-            for (int i = 1/*Ignore First Row Of Source Spreadsheet*/; i < uboundTarget[0, 0]; i++)
+            try
             {
-                for (int j = 1; j < uboundSchedule[0, 0]; j++)
+                chromeDriver.Manage().Timeouts().PageLoad = TimeSpan.FromSeconds(20);
+                By by = By.XPath("//meta[@charset='UTF-8']");
+                ReadOnlyCollection<IWebElement> elements = chromeDriver.FindElements(by);
+                for (int i = 1/*Ignore First Row Of Source Spreadsheet*/; i < uboundTarget[0, 0]; i++)
                 {
-                    switch (scheduleList[j][0])
+                    for (int j = 1; j < uboundSchedule[0, 0]; j++)
                     {
-                        case "Navigate":
-                            switch (scheduleList[j][5])
-                            {
-                                case "First Step":
-                                    if (i == 1) { /*Do only once*/ chromeDriver.Url = scheduleList[j][1]; chromeDriver.Navigate(); ReadyBrowser(); }
-                                    break;
-                                default:
-                                    chromeDriver.Url = scheduleList[j][1]; chromeDriver.Navigate(); ReadyBrowser();
-                                    break;
-                            }
+                        switch (scheduleList[j][0])
+                        {
+                            case "Navigate":
+                                switch (scheduleList[j][5])
+                                {
+                                    case "First Step":
+                                        if (i == 1) { /*Do only once*/ chromeDriver.Url = scheduleList[j][1]; chromeDriver.Navigate(); ReadyBrowser(); }
+                                        break;
+                                    default:
+                                        chromeDriver.Url = scheduleList[j][1]; chromeDriver.Navigate(); ReadyBrowser();
+                                        break;
+                                }
 
-                            break;
-                        case "Paste":
-                            by = By.XPath(scheduleList[j][1]);
-                            elements = chromeDriver.FindElements(by);
-                            switch (scheduleList[j][5])
-                            {
-                                case "Policy":
-                                    elements[int.Parse(scheduleList[j][2])].SendKeys(targetBookList[i][0]); ReadyBrowser();
-                                    break;
-                                case "First Step":
-                                    if (i == 1) { /*Do only once*/ elements[int.Parse(scheduleList[j][2])].SendKeys(scheduleList[j][3]); ReadyBrowser(); }
-                                    break;
-                                default:
-                                    elements[int.Parse(scheduleList[j][2])].SendKeys(scheduleList[j][3]); ReadyBrowser();
-                                    break;
-                            }
-                            break;
-                        case "Click":
-                            by = By.XPath(scheduleList[j][1]);
-                            elements = chromeDriver.FindElements(by);
-                            switch (scheduleList[j][5])
-                            {
-                                case "First Step":
-                                    if (i == 1) { /*Do only once*/ elements[int.Parse(scheduleList[j][2])].Click(); ReadyBrowser(); }
-                                    break;
-                                default:
-                                    elements[int.Parse(scheduleList[j][2])].Click(); ReadyBrowser();
-                                    break;
-                            }
+                                break;
+                            case "Paste":
+                                by = By.XPath(scheduleList[j][1]);
+                                elements = chromeDriver.FindElements(by);
+                                switch (scheduleList[j][5])
+                                {
+                                    case "Policy":
+                                        elements[int.Parse(scheduleList[j][2])].SendKeys(targetBookList[i][0]); ReadyBrowser();
+                                        break;
+                                    case "First Step":
+                                        if (i == 1) { /*Do only once*/ elements[int.Parse(scheduleList[j][2])].SendKeys(scheduleList[j][3]); ReadyBrowser(); }
+                                        break;
+                                    default:
+                                        elements[int.Parse(scheduleList[j][2])].SendKeys(scheduleList[j][3]); ReadyBrowser();
+                                        break;
+                                }
+                                break;
+                            case "Click":
+                                by = By.XPath(scheduleList[j][1]);
+                                elements = chromeDriver.FindElements(by);
+                                switch (scheduleList[j][5])
+                                {
+                                    case "First Step":
+                                        if (i == 1) { /*Do only once*/ elements[int.Parse(scheduleList[j][2])].Click(); ReadyBrowser(); }
+                                        break;
+                                    default:
+                                        elements[int.Parse(scheduleList[j][2])].Click(); ReadyBrowser();
+                                        break;
+                                }
 
-                            break;
-                        case "Clear":
-                            by = By.XPath(scheduleList[j][1]);
-                            elements = chromeDriver.FindElements(by);
-                            switch (scheduleList[j][5])
-                            {
-                                case "First Step":
-                                    if (i == 1) { /*Do only once*/ elements[int.Parse(scheduleList[j][2])].Clear(); ReadyBrowser(); }
-                                    break;
-                                default:
-                                    elements[int.Parse(scheduleList[j][2])].Clear(); ReadyBrowser();
-                                    break;
-                            }
-                            break;
-                        case "Wait":
-                            WaitElementsLoaded(scheduleList[j][1]);
-                            break;
-                        case "Table":
-                            by = By.XPath(scheduleList[j][1]);
-                            IWebElement table = chromeDriver.FindElements(by)[int.Parse(scheduleList[j][2])];
-                            IList<IWebElement> rows = table.FindElements(By.TagName("tr"));
+                                break;
+                            case "Clear":
+                                by = By.XPath(scheduleList[j][1]);
+                                elements = chromeDriver.FindElements(by);
+                                switch (scheduleList[j][5])
+                                {
+                                    case "First Step":
+                                        if (i == 1) { /*Do only once*/ elements[int.Parse(scheduleList[j][2])].Clear(); ReadyBrowser(); }
+                                        break;
+                                    default:
+                                        elements[int.Parse(scheduleList[j][2])].Clear(); ReadyBrowser();
+                                        break;
+                                }
+                                break;
+                            case "Wait":
+                                WaitElementsLoaded(scheduleList[j][1]);
+                                break;
+                            case "Table":
+                                by = By.XPath(scheduleList[j][1]);
+                                IWebElement table = chromeDriver.FindElements(by)[int.Parse(scheduleList[j][2])];
+                                IList<IWebElement> rows = table.FindElements(By.TagName("tr"));
 
-                            switch (scheduleList[j][5])
-                            {
-                                case "Latest Collection":
-                                    foreach (IWebElement row in rows)
-                                    {
-                                        IList<IWebElement> columns = row.FindElements(By.TagName("td"));
-                                        bool isCaculated = columns[16].Text.Contains("Đã thu");
-                                        bool isCashMethod = columns[12].Text.Contains("Cash");
-                                        if (isCaculated)
+                                switch (scheduleList[j][5])
+                                {
+                                    case "Latest Collection":
+                                        foreach (IWebElement row in rows)
                                         {
-                                            if (!isCashMethod)
+                                            IList<IWebElement> columns = row.FindElements(By.TagName("td"));
+                                            if (columns.Count < 17) { /*Header row or short row*/ continue; }
+                                            bool isCaculated = columns[16].Text.Contains("Đã thu");
+                                            bool isCashMethod = columns[12].Text.Contains("Cash");
+                                            if (isCaculated)
                                             {
-                                                if (columns[9].Text != "")
+                                                if (!isCashMethod)
                                                 {
-                                                    targetBookList[i][1] = (" " + ((int.Parse(columns[9].Text.Substring(0, 2)) + 1)).ToString() + columns[9].Text.Substring(2, 8));
-                                                    break;
-                                                }
+                                                    if (columns[9].Text != "")
+                                                    {
+                                                        targetBookList[i][1] = (" " + DateTime.ParseExact(columns[9].Text.Substring(0, 10), "dd/MM/yyyy", CultureInfo.InvariantCulture).AddDays(1).ToString("d/MM/yyyy", CultureInfo.InvariantCulture));
+                                                        break;
+                                                    }
 
+                                                }
+                                                else
+                                                {
+                                                    targetBookList[i][1] = "";
+                                                }
                                             }
                                             else
                                             {
                                                 targetBookList[i][1] = "";
                                             }
                                         }
-                                        else
-                                        {
-                                            targetBookList[i][1] = "";
-                                        }
-                                    }
-                                    break;
-                                default:
-                                    break;
-                            }
-                            break;
-                        default:
-                            break;
+                                        break;
+                                    default:
+                                        break;
+                                }
+                                break;
+                            default:
+                                break;
+                        }
                     }
                 }
             }
-            chromeDriver.Quit();
+            catch (Exception error)
+            {
+                fileLocation.Text = error.Message;
+            }
+            finally
+            {
+                chromeDriver.Quit();
+            }
         }
 
         private void buttonSaveFile_Click(object sender, RoutedEventArgs e)
@@ -242,7 +255,7 @@ namespace TestSelenium
             {
                 for (int j = 1; j < 3; j++)
                 {
-                    ws.Range[ws.Cells[i, j], ws.Cells[i, j]].Value = targetBookList[i - 1][j - 1].ToString();
+                    ws.Range[ws.Cells[i, j], ws.Cells[i, j]].Value = Convert.ToString(targetBookList[i - 1][j - 1]);
                 }
             }
             SaveFileDialog saveFileDialog = new SaveFileDialog();
