@@ -203,9 +203,9 @@ namespace TestSelenium
                                         {
                                             IList<IWebElement> columns = row.FindElements(By.TagName("td"));
                                             if (columns.Count < 17) { /*Header row or short row*/ continue; }
-                                            bool isCaculated = columns[16].Text.Contains("Đã thu");
+                                            bool isCollected = columns[16].Text.Contains("Đã thu");
                                             bool isCashMethod = columns[12].Text.Contains("Cash");
-                                            if (isCaculated)
+                                            if (isCollected)
                                             {
                                                 if (!isCashMethod)
                                                 {
