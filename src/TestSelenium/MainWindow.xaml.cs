@@ -42,7 +42,6 @@ namespace TestSelenium
             configBook = excel.Workbooks.Open(workbookPath + "\\" + "schedule.xlsx");
             configSheet = (Excel.Worksheet)configBook.Worksheets[1];  
             Excel.Range rng = configSheet.Cells.SpecialCells(Excel.XlCellType.xlCellTypeLastCell, Type.Missing);
-            Excel.Range xlRange = configSheet.get_Range("A1", rng);
             int rw = rng.Row, cl = rng.Column;
 
 
@@ -79,7 +78,6 @@ namespace TestSelenium
                     wb = excel.Workbooks.Open(openFileDialog.FileName);
                     worksheet = (Excel.Worksheet)wb.Worksheets[1];
                     Excel.Range rng = worksheet.Cells.SpecialCells(Excel.XlCellType.xlCellTypeLastCell, Type.Missing);
-                    Excel.Range xlRange = worksheet.get_Range("A1", rng);
                     int rw = rng.Row, cl = rng.Column;
                     targetBookList.Clear();
                     for (int i = 0; i < rw; i++)
@@ -279,7 +277,7 @@ namespace TestSelenium
         private void WaitElementsLoaded(string target_xpath)
         {
             WebDriverWait wait = new WebDriverWait(chromeDriver, TimeSpan.FromSeconds(20.00));
-            ReadOnlyCollection<IWebElement> results = wait.Until(ExpectedConditions.PresenceOfAllElementsLocatedBy(By.XPath(target_xpath)));
+            wait.Until(ExpectedConditions.PresenceOfAllElementsLocatedBy(By.XPath(target_xpath)));
         }
     }
 }

@@ -118,11 +118,6 @@ namespace Microsoft.Office.Interop.Excel
             get { return Cells; }
         }
 
-        public Range get_Range(String cell1, Range cell2)
-        {
-            return Range[new Range(sheet.Range(cell1)), cell2];
-        }
-
         public void SaveAs(String fileName)
         {
             sheet.Workbook.SaveAs(fileName);
